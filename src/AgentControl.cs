@@ -316,9 +316,7 @@ public class AgentControl : Agent
     }
     public float ZRegular(float z)
     {
-        // Subtracts centre x, not z; example z = 224 gives (224 - 404)/224 ≈ -0.80, so the z
-        // feature is not centred on zero.
-        return (z - centerPosition.x) / centerPosition.z;
+        return (z - centerPosition.z) / centerPosition.z;
     }
 
 
@@ -1081,11 +1079,10 @@ public class AgentControl : Agent
             {
                 gimbalYawSignal = attack_angle;
                 float dmgreducedistance; 
-                // Damage scale: 1 under 3, 0.5 between 3 and 6, 0.2 otherwise. A distance of
-                // exactly 3 falls to 0.2.
+                // Damage scale: 1 under 3, 0.5 from 3 up to 6, 0.2 otherwise.
                 if (_distance_min < 3) {
                     dmgreducedistance = 1;
-                } else if(_distance_min > 3 && _distance_min < 6) {
+                } else if(_distance_min >= 3 && _distance_min < 6) {
                     dmgreducedistance = 0.5f;
                 } else {
                     dmgreducedistance = 0.2f;

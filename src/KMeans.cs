@@ -140,12 +140,11 @@ public class KMeans
 
 
     /// <summary>
-    /// Square root of the summed absolute differences, not Euclidean distance. Example: (0,0) to
-    /// (3,4) gives sqrt(7) ≈ 2.65.
+    /// Euclidean distance. Example: (0,0) to (3,4) gives 5.
     /// </summary>
     public double GetTwopointLength(PointF p1, PointF p2)
     {
-        return Math.Sqrt(Math.Abs((p1.X - p2.X)) + Math.Abs((p1.Y - p2.Y)));
+        return Math.Sqrt((p1.X - p2.X) * (p1.X - p2.X) + (p1.Y - p2.Y) * (p1.Y - p2.Y));
     }
 
 }
