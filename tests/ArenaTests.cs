@@ -24,21 +24,19 @@ public class ArenaTests
         return agents;
     }
 
-    private static double Distance(PointF a, PointF b) => Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));
-
     [Fact]
     public void MatchMovesBlueRobotsToTheirSpotsAndHpFalls()
     {
         AgentControl[] agents = Started();
-        // B1 plays spot 0 and B2 spot 2 of enemy 1 (observations 12.. hold the spots).
-        double[] before = { Distance(At(agents[0].GetObservations(), 0), At(agents[0].GetObservations(), 12)),
-                            Distance(At(agents[1].GetObservations(), 0), At(agents[1].GetObservations(), 16)) };
+        // From the robot to its spot: B1 plays spot 0 and B2 spot 2 of enemy 1 (observations 12..).
+        Func<AgentControl, int, double> toSpot = (a, i) => a.GetPointFDistance(At(a.GetObservations(), 0), At(a.GetObservations(), i));
+        double b1 = toSpot(agents[0], 12), b2 = toSpot(agents[1], 16);
         for (int i = 0; i < 300; i++)
         {
             Academy.Instance.EnvironmentStep();
         }
-        Assert.True(Distance(At(agents[0].GetObservations(), 0), At(agents[0].GetObservations(), 12)) < before[0] - 50);
-        Assert.True(Distance(At(agents[1].GetObservations(), 0), At(agents[1].GetObservations(), 16)) < before[1] - 50);
+        Assert.True(toSpot(agents[0], 12) < b1 - 50);
+        Assert.True(toSpot(agents[1], 16) < b2 - 50);
         RefereceneSystem rs = agents[0].rs;
         Assert.True(rs.robotinfoList.Sum(r => r.itsCurrHp) < 4 * rs.maxHP);
     }
@@ -57,7 +55,7 @@ public class ArenaTests
             for (int i = 0; i < 8; i++)
             {
                 PointF spot = At(o, 12 + 2 * i), enemy = i < 4 ? e1 : e2;
-                Assert.Equal(250, Distance(spot, enemy), 1);
+                Assert.Equal(250, agent.GetPointFDistance(spot, enemy), 1);
                 Assert.InRange(spot.X, 19.99f, 780.01f);
                 Assert.InRange(spot.Y, 19.99f, 400.01f);
                 Assert.Equal(0, grid.GetNodeValue((int)(spot.X / 4), (int)(spot.Y / 4)));
