@@ -19,17 +19,13 @@ public static class Scene
         float[,] obs = ObstacleLines.obstacles;
         for (int i = 0; i < obs.GetLength(0); i++)
         {
-            BoxCollider box = new GameObject("Obstacle").AddComponent<BoxCollider>();
-            box.transform.localPosition = new Vector3((obs[i, 0] + obs[i, 2]) / 2, 20, (obs[i, 1] + obs[i, 3]) / 2);
-            box.size = new Vector3(obs[i, 2] - obs[i, 0], 40, obs[i, 3] - obs[i, 1]);
+            Box(obs[i, 0], obs[i, 1], obs[i, 2], obs[i, 3]);
         }
         // 场地四周的围墙
-        foreach (float[] wall in new[] { new float[] { -10, 224, 20, 468 }, new float[] { 818, 224, 20, 468 }, new float[] { 404, -10, 828, 20 }, new float[] { 404, 458, 828, 20 } })
-        {
-            BoxCollider box = new GameObject("Wall").AddComponent<BoxCollider>();
-            box.transform.localPosition = new Vector3(wall[0], 20, wall[1]);
-            box.size = new Vector3(wall[2], 40, wall[3]);
-        }
+        Box(-20, 0, 0, 448);
+        Box(808, 0, 828, 448);
+        Box(-20, -20, 828, 0);
+        Box(-20, 448, 828, 468);
         AgentControl[] agents = Tags.Select(Robot).ToArray();
         for (int i = 0; i < 4; i++)
         {
@@ -40,6 +36,14 @@ public static class Scene
             agents[i].enemy_2 = agents[firstEnemy + 1].GetComponent<Enemy>();
         }
         return agents;
+    }
+
+    // A box 40 high over the rectangle x0..x1, z0..z1.
+    private static void Box(float x0, float z0, float x1, float z1)
+    {
+        BoxCollider box = new GameObject("Obstacle").AddComponent<BoxCollider>();
+        box.transform.localPosition = new Vector3((x0 + x1) / 2, 20, (z0 + z1) / 2);
+        box.size = new Vector3(x1 - x0, 40, z1 - z0);
     }
 
     private static AgentControl Robot(string tag, int i)
