@@ -245,15 +245,19 @@ public class AgentControl : Agent
                         mins = temp;
                     }
                 }
-                // A cluster with no members would leave mind0 at 0 and index an empty list here.
+                // A cluster that KMeans left empty gives no candidate; the padding below fills in.
+                if (model.Result[i].Count == 0)
+                {
+                    continue;
+                }
                 model.CenterPoints[i] = model.Result[i][mind0];
                 candidate_points_1.Add(model.CenterPoints[i]);
             }
             // 能区分出来的候选点可能小于4, 补齐之前的
-            for (count = model.CenterPoints.Count; count < 4; count++)
+            for (count = candidate_points_1.Count; count < 4; count++)
             {
-                // Pads with the last centre so later code can index 0..3 without bounds checks.
-                candidate_points_1.Add(model.CenterPoints[model.CenterPoints.Count - 1]);
+                // Pads with the last candidate so later code can index 0..3 without bounds checks.
+                candidate_points_1.Add(candidate_points_1[candidate_points_1.Count - 1]);
             }
         }
         else
@@ -274,13 +278,18 @@ public class AgentControl : Agent
                         mins = temp;
                     }
                 }
+                // A cluster that KMeans left empty gives no candidate; the padding below fills in.
+                if (model.Result[i].Count == 0)
+                {
+                    continue;
+                }
                 model.CenterPoints[i] = model.Result[i][mind0];
                 candidate_points_2.Add(model.CenterPoints[i]);
             }
             // 能区分出来的候选点可能小于4, 补齐之前的
-            for (count = model.CenterPoints.Count; count < 4; count++)
+            for (count = candidate_points_2.Count; count < 4; count++)
             {
-                candidate_points_2.Add(model.CenterPoints[model.CenterPoints.Count - 1]);
+                candidate_points_2.Add(candidate_points_2[candidate_points_2.Count - 1]);
             }
         }
     }

@@ -17,14 +17,14 @@ public class Model
 public class KMeans
 {
     /// <summary>
-    /// Picks k distinct indices at random as seeds, then iterates assignment. Needs k &lt;=
-    /// pointlist.Count, or the seeding loop never ends; an empty list with k &gt; 0 never ends
-    /// either.
+    /// Picks k distinct indices at random as seeds, then iterates assignment. With fewer points
+    /// than k, each point seeds one cluster; an empty list gives no clusters.
     /// </summary>
     public Model KMeansAlgorithm(List<PointF> pointlist, int k)
     {
         // RandomSelectPoint Kpoints, assign every point to its closest
         int pcount = pointlist.Count;
+        k = Math.Min(k, pcount);
         List<int> temp = new List<int>();
         List<PointF> CenterPoints = new List<PointF>(k);
         bool flag = false;
@@ -65,8 +65,7 @@ public class KMeans
     }
 
     /// <summary>
-    /// Repeats assign-then-average until no centre moves in X, or until a move happens while
-    /// cluster 1 is non-empty; k must be at least 2 for currentretval[1].
+    /// Repeats assign-then-average until no centre moves in X or Y.
     /// </summary>
     private void AssignAndRecalculateKPoints(List<PointF> CenterPoints,List<PointF> pointlist, int k, out List<List<PointF>> previovsretval) 
     {
@@ -108,7 +107,8 @@ public class KMeans
                 // 求质心
                 NewCenterPoints[i] = new PointF(NewCenterPoints[i].X / currentretval[i].Count, NewCenterPoints[i].Y / currentretval[i].Count);
                 // 判断两点是否相等
-                if (Math.Abs(CenterPoints[i].X - NewCenterPoints[i].X) > 0.001 * Math.Abs(CenterPoints[i].X))
+                if (Math.Abs(CenterPoints[i].X - NewCenterPoints[i].X) > 0.001 * Math.Abs(CenterPoints[i].X)
+                    || Math.Abs(CenterPoints[i].Y - NewCenterPoints[i].Y) > 0.001 * Math.Abs(CenterPoints[i].Y))
                 {
                     CenterPoints[i] = new PointF(NewCenterPoints[i].X, NewCenterPoints[i].Y);
                     flag = true;
@@ -118,11 +118,6 @@ public class KMeans
             if (flag)
             {
                 flag = false;
-
-                if (currentretval[1].Count > 0)
-                {
-                    break;
-                }
             }
             else
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Threading;
 using Unity.MLAgents;
 using Unity.MLAgents.Actuators;
 using Unity.MLAgents.Sensors;
@@ -232,5 +233,32 @@ public class ArenaTests
         Assert.Equal(4, model.Result.Count);
         Assert.Equal(4, model.CenterPoints.Count);
         Assert.Equal(points.OrderBy(p => p.X).ThenBy(p => p.Y), model.Result.SelectMany(c => c).OrderBy(p => p.X).ThenBy(p => p.Y));
+        // Fewer points than k: one cluster each, where seeding used to spin forever.
+        Thread few = new Thread(() => model = kms.KMeansAlgorithm(points.Take(2).ToList(), 4)) { IsBackground = true };
+        few.Start();
+        Assert.True(few.Join(5000));
+        Assert.Equal(2, model.CenterPoints.Count);
+
+        // Converged: each centre is its cluster's mean, and each point is nearest its own centre;
+        // the second set differs only in Y. Seeds are random, so each set runs 20 times.
+        List<PointF> column = Enumerable.Range(0, 10).Select(i => new PointF(100, 20 + i * i * 3)).ToList();
+        foreach (List<PointF> set in new[] { points, column })
+        {
+            for (int run = 0; run < 20; run++)
+            {
+                model = kms.KMeansAlgorithm(set, 4);
+                for (int i = 0; i < 4; i++)
+                {
+                    if (model.Result[i].Count == 0)
+                    {
+                        continue;  // an emptied cluster keeps its last centre
+                    }
+                    PointF c = model.CenterPoints[i];
+                    Assert.All(model.Result[i], p => Assert.All(model.CenterPoints, o => Assert.True(kms.GetTwopointLength(p, c) <= kms.GetTwopointLength(p, o) + 1e-3)));
+                    Assert.Equal(model.Result[i].Average(p => p.X), c.X, 0.001 * Math.Abs(c.X) + 0.01);
+                    Assert.Equal(model.Result[i].Average(p => p.Y), c.Y, 0.001 * Math.Abs(c.Y) + 0.01);
+                }
+            }
+        }
     }
 }
