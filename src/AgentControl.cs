@@ -226,7 +226,7 @@ public class AgentControl : Agent
     {
         int i, j, count;
         float temp, mins;
-        int mind0;
+        int nearest;
         if (enemyID == 1)
         {
             Model model = kms.KMeansAlgorithm(feasible_points_1, 4);
@@ -234,14 +234,14 @@ public class AgentControl : Agent
             for (i = 0; i < model.CenterPoints.Count; i++)
             {
                 mins = 9999;
-                mind0 = 0;
+                nearest = 0;
                 // 矫正方式：选择距离该中心最近的点，作为我方候选，确保每个候选点敌方都能运动到未知
                 for (j = 0; j < model.Result[i].Count; j++)
                 {
                     temp = (float)GetPointFDistance(model.Result[i][j], model.CenterPoints[i]);
                     if (temp < mins)
                     {
-                        mind0 = j;
+                        nearest = j;
                         mins = temp;
                     }
                 }
@@ -250,7 +250,7 @@ public class AgentControl : Agent
                 {
                     continue;
                 }
-                model.CenterPoints[i] = model.Result[i][mind0];
+                model.CenterPoints[i] = model.Result[i][nearest];
                 candidate_points_1.Add(model.CenterPoints[i]);
             }
             // 能区分出来的候选点可能小于4, 补齐之前的
@@ -267,14 +267,14 @@ public class AgentControl : Agent
             for (i = 0; i < model.CenterPoints.Count; i++)
             {
                 mins = 9999;
-                mind0 = 0;
+                nearest = 0;
                 // 矫正方式：选择距离该中心最近的点，作为我方候选，确保每个候选点敌方都能运动到未知
                 for (j = 0; j < model.Result[i].Count; j++)
                 {
                     temp = (float)GetPointFDistance(model.Result[i][j], model.CenterPoints[i]);
                     if (temp < mins)
                     {
-                        mind0 = j;
+                        nearest = j;
                         mins = temp;
                     }
                 }
@@ -283,7 +283,7 @@ public class AgentControl : Agent
                 {
                     continue;
                 }
-                model.CenterPoints[i] = model.Result[i][mind0];
+                model.CenterPoints[i] = model.Result[i][nearest];
                 candidate_points_2.Add(model.CenterPoints[i]);
             }
             // 能区分出来的候选点可能小于4, 补齐之前的
@@ -896,8 +896,8 @@ public class AgentControl : Agent
                     }
                     float myselectslen = 9999;
                     float temp;
-                    int mindis = 0;
-                    int mindis2 = 0;
+                    int myselect = 0;
+                    int friendselect = 0;
                     float mypx;
                     float mypy;
                     float friendx;
@@ -927,7 +927,7 @@ public class AgentControl : Agent
                         if (temp < myselectslen)
                         {
                             myselectslen = temp;
-                            mindis = i;
+                            myselect = i;
                         }
                     }
 
@@ -938,22 +938,22 @@ public class AgentControl : Agent
                     // so two spots are never shared.
                     for (int i = 0; i < targetpoints.Count; i++)
                     {
-                        if (i != mindis){
+                        if (i != myselect){
 
                             temp = (float)GetCoordDistance(friendx, friendy, targetpoints[i].X, targetpoints[i].Y);
                             if (temp < myselectslen)
                             {
                                 myselectslen = temp;
-                                mindis2 = i;
+                                friendselect = i;
                             }
                         }
                     }
                     if (gameObject.CompareTag("R1"))
                     {
-                        discreteActionsOut[1] = mindis;  // 下一个要到达的点
+                        discreteActionsOut[1] = myselect;  // 下一个要到达的点
                     } else 
                     {
-                        discreteActionsOut[1] = mindis2;  // 下一个要到达的点
+                        discreteActionsOut[1] = friendselect;  // 下一个要到达的点
                     }
             }
         }
@@ -1040,7 +1040,7 @@ public class AgentControl : Agent
     // 3. 调整炮塔的朝向使得自己能打中目标 ps: yaw 角度插值效果要强
     private void GimbalControl(int enemyID)
     {
-        float _distance;
+        float _enemyYaw;
         float _distance_min = 20f;
         int _number = 0;
         Enemy _enemy;
@@ -1051,14 +1051,13 @@ public class AgentControl : Agent
         {
             _enemy = enemy_2;
         }
-        // Despite the name, this holds the enemy's yaw in radians, passed on as robotYaw.
-        _distance = AngleRegular(_enemy.transform.eulerAngles.y);
+        _enemyYaw = AngleRegular(_enemy.transform.eulerAngles.y);
 
         ArmorInfo armor;
         List<ArmorInfo> armorInfoList = new List<ArmorInfo>();
         for (int i = 1; i <= 4; i++)
         {
-            armor = DamageInfoToArmor(_enemy.transform.localPosition, _distance, i);
+            armor = DamageInfoToArmor(_enemy.transform.localPosition, _enemyYaw, i);
             armorInfoList.Add(armor);
         }
         // Picks the nearest panel with distance at most 20; since <= is used, the last of equal
