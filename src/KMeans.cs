@@ -67,7 +67,7 @@ public class KMeans
     /// <summary>
     /// Repeats assign-then-average until no centre moves in X or Y.
     /// </summary>
-    private void AssignAndRecalculateKPoints(List<PointF> CenterPoints,List<PointF> pointlist, int k, out List<List<PointF>> previovsretval) 
+    private void AssignAndRecalculateKPoints(List<PointF> CenterPoints,List<PointF> pointlist, int k, out List<List<PointF>> retval) 
     {
         int pcount = pointlist.Count;
         // recalculate mean value
@@ -110,7 +110,7 @@ public class KMeans
                 if (Math.Abs(CenterPoints[i].X - NewCenterPoints[i].X) > 0.001 * Math.Abs(CenterPoints[i].X)
                     || Math.Abs(CenterPoints[i].Y - NewCenterPoints[i].Y) > 0.001 * Math.Abs(CenterPoints[i].Y))
                 {
-                    CenterPoints[i] = new PointF(NewCenterPoints[i].X, NewCenterPoints[i].Y);
+                    CenterPoints[i] = NewCenterPoints[i];
                     flag = true;
                 }
                 
@@ -130,7 +130,7 @@ public class KMeans
             currentretval.Clear();
             NewCenterPoints.Clear();
         }
-        previovsretval = currentretval;
+        retval = currentretval;
     }
 
 
