@@ -21,7 +21,7 @@ public class AStar
 
     public Point Start;
     public Point End;
-    public int stepcost = 10;
+    private int stepcost = 10;
     private int diagonalcost = 14;
 
     /// <summary>

@@ -104,8 +104,8 @@ public class AgentControl : Agent
         for (int i = 0; i < num_angles_; i++)
         {
             float tempangle = startAngle + nAngle * i;
-            tempP.X = (float)(radius * Mathf.Cos(tempangle));
-            tempP.Y = (float)(radius * Mathf.Sin(tempangle));
+            tempP.X = radius * Mathf.Cos(tempangle);
+            tempP.Y = radius * Mathf.Sin(tempangle);
             circle_points.Add(tempP);
         }
     }
@@ -368,7 +368,6 @@ public class AgentControl : Agent
         pathlength = 0;
         count_flag = 1;
         
-        int mincost = ast.stepcost;
         foreach (PathNode pn in path)
         {
             pathlength += 1;
@@ -674,14 +673,11 @@ public class AgentControl : Agent
                     }
 
                     // Target direction relative to the hull, split into body-frame components:
-                    // cosine feeds lateral speed, sine forward.
+                    // cosine feeds forward speed (local z), sine sideways (local x).
                     float x1 = normspeed * Mathf.Cos( deltayaw / 57.3f);
                     float y1 = normspeed * Mathf.Sin( deltayaw / 57.3f); 
                     
-                    float forward_V = y1;
-                    float l_V = x1;
-                    float turn_V = turnangle;
-                    real_speed = B1_friction.control(forward_V, l_V, turn_V); 
+                    real_speed = B1_friction.control(y1, x1, turnangle); 
                     Vector3 fM = new Vector3(real_speed[0], 0, real_speed[1]);
                     fM = this.transform.TransformDirection(fM);
                     if (Math.Abs(real_speed[0])>0.001 || Math.Abs(real_speed[1])>0.001 || Math.Abs(real_speed[2])>0.001){

@@ -34,14 +34,14 @@ public class chasis_model : MonoBehaviour
     }
 
     /// <summary>
-    /// One fixed step: a and b are the two translation commands, turn the rotation; returns the
-    /// achieved values in that order.
+    /// One fixed step: side and forward are the translation commands along the hull's x and z, turn
+    /// the rotation; returns the achieved values in that order.
     /// </summary>
-    public float[] control(float a, float b, float turn)
+    public float[] control(float side, float forward, float turn)
     {
         float dt = Time.fixedDeltaTime;
         // 左前, 右前, 左后, 右后
-        float[] target = { b + a + turn, b - a - turn, b - a + turn, b + a - turn };
+        float[] target = { forward + side + turn, forward - side - turn, forward - side + turn, forward + side - turn };
         for (int i = 0; i < 4; i++)
         {
             float err = target[i] - wheelspeed[i];
