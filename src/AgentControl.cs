@@ -14,8 +14,8 @@ public class AgentControl : Agent
     private Rigidbody rb;
     private float moveSpeed = 100f;
     /// <summary>
-    /// Normalisation reference: XRegular and ZRegular divide by these components, and 17.57 is the
-    /// ride height reused when positions are set.
+    /// Normalisation reference: XRegular and ZRegular divide by these components, and y is the
+    /// ride height used when positions are set.
     /// </summary>
     private Vector3 centerPosition = new Vector3(404f, 17.57f, 224f);
 
@@ -641,7 +641,7 @@ public class AgentControl : Agent
                         isplan = false;
                         // Within 4.5 units of the goal on both axes, the agent snaps onto it
                         // rather than planning a path.
-                        this.transform.localPosition = new Vector3(nexticurrx, 17.57f, nexticurry);
+                        this.transform.localPosition = new Vector3(nexticurrx, centerPosition.y, nexticurry);
                         rb.velocity = new Vector3(0,0,0);
                     }
                 }
@@ -652,7 +652,7 @@ public class AgentControl : Agent
             if (isplan && count_flag < pathlength)
             {
                 // 转向
-                Vector3 nextpos = new Vector3(path[count_flag].Position.X * 4, 17.57f, path[count_flag].Position.Y * 4);
+                Vector3 nextpos = new Vector3(path[count_flag].Position.X * 4, centerPosition.y, path[count_flag].Position.Y * 4);
                 if (!InOtherPosition(nextpos)){
                     Vector3 Tarpos = nextpos - this.transform.localPosition;
                     float Tarpos_yaw = Mathf.Atan2(Tarpos.x, Tarpos.z)*57.3f;
@@ -661,7 +661,7 @@ public class AgentControl : Agent
                     float normspeed = 2;
                     PathNode endnode = path[pathlength-1];
                     Point endp = endnode.Position;
-                    Vector3 endpos = new Vector3(endp.X * 4, 17.57f,  endp.Y * 4);
+                    Vector3 endpos = new Vector3(endp.X * 4, centerPosition.y,  endp.Y * 4);
 
                     // Distances divided by 100; within 0.5 the speed ramps down linearly, and
                     // under 0.15 it stops.
